@@ -4,6 +4,7 @@ using System;
 namespace GeneXus.Programs
 {
 	using System;
+	using System.Data;
 	using GeneXus.Data;
 	using GeneXus.Data.NTier;
 	using GeneXus.Procedure;
@@ -379,6 +380,135 @@ namespace GeneXus.Programs
 		private long[] P00662_A169EmpresaRUC ;
 		[ObjectCollection(ItemType=typeof( String ))]
 		private IGxCollection AV23ColFEFacturaIdUnico ;
+	}
+
+	public class obtenerfacturasasicnronizar__default : DataStoreHelperBase, IDataStoreHelper
+	{
+		protected Object[] conditional_P00662( IGxContext context ,
+											   short AV29SincronizarParciales ,
+											   String A103FECabEstadoFactura ,
+											   long A1EmpresaId ,
+											   long AV8empresaid ,
+											   short A324FEFacturaSincronizada )
+		{
+			String scmdbuf;
+			scmdbuf = "SELECT T1.[FEFacturaSincronizada], T1.[EmpresaId], T1.[FECabEstadoFactura], T1.[FEFechaAlta], T1.[FECabId], T1.[FEFacturaIdUnico], T2.[EmpresaInstalacionID], T1.[FECabSuperaTope], T1.[FECAEFA], T1.[FEHash], T1.[FEQRLink], T1.[FECorreoReceptor], T1.[FEAdenda], T1.[FEXMLFirmadoSinSobre], T2.[EmpresaRUC] FROM [FEFactura] T1 WITH (UPDLOCK) INNER JOIN [Empresa] T2 WITH (NOLOCK) ON T2.[EmpresaId] = T1.[EmpresaId] WHERE (T1.[EmpresaId] = @AV8empresaid and T1.[FEFacturaSincronizada] = 0)";
+			if ( AV29SincronizarParciales != 1 )
+			{
+				scmdbuf = scmdbuf + " and (T1.[FECabEstadoFactura] IS NULL or Not (T1.[FECabEstadoFactura] = 'ER' or T1.[FECabEstadoFactura] = 'BE'))";
+			}
+			scmdbuf = scmdbuf + " ORDER BY T1.[EmpresaId], T1.[FEFechaAlta], T1.[FECabId]";
+			return new Object[] {scmdbuf} ;
+		}
+
+		public override Object[] getDynamicStatement( int cursor ,
+													  IGxContext context ,
+													  Object[] dynConstraints )
+		{
+			switch ( cursor )
+			{
+				case 0 :
+					return conditional_P00662(context, (short)dynConstraints[0] , (String)dynConstraints[1] , (long)dynConstraints[2] , (long)dynConstraints[3] , (short)dynConstraints[4] );
+			}
+			return base.getDynamicStatement(cursor, context, dynConstraints);
+		}
+
+		public ICursor[] getCursors( )
+		{
+			cursorDefinitions();
+			return new Cursor[] {
+			  new ForEachCursor(def[0])
+			 ,new UpdateCursor(def[1])
+			 ,new UpdateCursor(def[2])
+			};
+		}
+
+		private static CursorDef[] def;
+		private void cursorDefinitions( )
+		{
+			if ( def == null )
+			{
+				 Object[] prmP00662;
+				 prmP00662 = new Object[] {
+				new Object[] {"@AV8empresaid",SqlDbType.Decimal,18,0}
+				} ;
+				 Object[] prmP00663;
+				 prmP00663 = new Object[] {
+				new Object[] {"@FEFacturaIdUnico",SqlDbType.VarChar,200,0} ,
+				new Object[] {"@EmpresaId",SqlDbType.Decimal,18,0} ,
+				new Object[] {"@FEFechaAlta",SqlDbType.DateTime,8,0} ,
+				new Object[] {"@FECabId",SqlDbType.Decimal,15,0}
+				} ;
+				 def= new CursorDef[] {
+					new CursorDef("P00662", "scmdbuf",true, GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK, false, this,prmP00662,1, GxCacheFrequency.OFF,true,false )
+					,new CursorDef("P00663", "UPDATE [FEFactura] SET [FEFacturaIdUnico]=@FEFacturaIdUnico  WHERE [EmpresaId] = @EmpresaId AND [FEFechaAlta] = @FEFechaAlta AND [FECabId] = @FECabId", GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK,prmP00663)
+					,new CursorDef("P00664", "UPDATE [FEFactura] SET [FEFacturaIdUnico]=@FEFacturaIdUnico  WHERE [EmpresaId] = @EmpresaId AND [FEFechaAlta] = @FEFechaAlta AND [FECabId] = @FECabId", GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK,prmP00663)
+				};
+			}
+		}
+
+		public void getResults( int cursor ,
+								IFieldGetter rslt ,
+								Object[] buf )
+		{
+			switch ( cursor )
+			{
+				case 0 :
+					((short[]) buf[0])[0] = rslt.getShort(1);
+					((bool[]) buf[1])[0] = rslt.wasNull(1);
+					((long[]) buf[2])[0] = rslt.getLong(2);
+					((String[]) buf[3])[0] = rslt.getVarchar(3);
+					((bool[]) buf[4])[0] = rslt.wasNull(3);
+					((DateTime[]) buf[5])[0] = rslt.getGXDate(4);
+					((long[]) buf[6])[0] = rslt.getLong(5);
+					((String[]) buf[7])[0] = rslt.getVarchar(6);
+					((bool[]) buf[8])[0] = rslt.wasNull(6);
+					((String[]) buf[9])[0] = rslt.getVarchar(7);
+					((short[]) buf[10])[0] = rslt.getShort(8);
+					((bool[]) buf[11])[0] = rslt.wasNull(8);
+					((DateTime[]) buf[12])[0] = rslt.getGXDate(9);
+					((bool[]) buf[13])[0] = rslt.wasNull(9);
+					((String[]) buf[14])[0] = rslt.getVarchar(10);
+					((bool[]) buf[15])[0] = rslt.wasNull(10);
+					((String[]) buf[16])[0] = rslt.getVarchar(11);
+					((bool[]) buf[17])[0] = rslt.wasNull(11);
+					((String[]) buf[18])[0] = rslt.getVarchar(12);
+					((bool[]) buf[19])[0] = rslt.wasNull(12);
+					((String[]) buf[20])[0] = rslt.getVarchar(13);
+					((bool[]) buf[21])[0] = rslt.wasNull(13);
+					((String[]) buf[22])[0] = rslt.getVarchar(14);
+					((bool[]) buf[23])[0] = rslt.wasNull(14);
+					((long[]) buf[24])[0] = rslt.getLong(15);
+					return;
+			}
+		}
+
+		public void setParameters( int cursor ,
+								   IFieldSetter stmt ,
+								   Object[] parms )
+		{
+			switch ( cursor )
+			{
+				case 0 :
+					stmt.SetParameter(1, (long)parms[0]);
+					return;
+				case 1 :
+				case 2 :
+					if ( (bool)parms[0] )
+					{
+						stmt.setNull( 1 , SqlDbType.VarChar );
+					}
+					else
+					{
+						stmt.SetParameter(1, (String)parms[1]);
+					}
+					stmt.SetParameter(2, (long)parms[2]);
+					stmt.SetParameter(3, (DateTime)parms[3]);
+					stmt.SetParameter(4, (long)parms[4]);
+					return;
+			}
+		}
+
 	}
 
 }

@@ -1,17 +1,13 @@
 using System;
 using System.Security;
 using System.Data;
-using System.Data.SqlClient;
-using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 using GeneXus.Application;
 using GeneXus.Metadata;
 using GeneXus.Procedure;
 using GeneXus.Utils;
-using GeneXus.Reports;
 using GeneXus.Data;
 using GeneXus.Data.NTier;
-using GeneXus.Data.NTier.ADO;
 using GeneXus.Programs;
 namespace GeneXus.Programs {
 /// <summary>

@@ -1,15 +1,9 @@
 using System;
 using GeneXus.Application;
-using GeneXus.Controls;
 using GeneXus.Data;
 using GeneXus.Data.NTier;
-using GeneXus.Data.NTier.ADO;
-using GeneXus.Notifications;
 using GeneXus.Procedure;
-using GeneXus.Services;
 using GeneXus.Utils;
-using GeneXus.Web.Notifications;
-using GxClasses.Web;
 using System.Data;
 namespace GeneXus.Programs
 {

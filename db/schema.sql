@@ -1,0 +1,28 @@
+CREATE TABLE Empresa (
+  EmpresaId BIGINT NOT NULL PRIMARY KEY,
+  EmpresaRUC BIGINT NOT NULL,
+  EmpresaInstalacionID VARCHAR(40) NOT NULL
+);
+
+CREATE TABLE FEFactura (
+  EmpresaId BIGINT NOT NULL,
+  FEFechaAlta DATETIME NOT NULL,
+  FECabId BIGINT NOT NULL,
+  FECabEstadoFactura CHAR(2) NULL,
+  FECabTmstFirma DATETIME NULL,
+  FECabSuperaTope SMALLINT NULL,
+  FECAEFA DATETIME NULL,
+  FEHash VARCHAR(200) NULL,
+  FEQRLink VARCHAR(400) NULL,
+  FECorreoReceptor VARCHAR(200) NULL,
+  FEAdenda TEXT NULL,
+  FEXMLFirmadoSinSobre TEXT NULL,
+  FEFacturaIdUnico VARCHAR(200) NULL,
+  FEFacturaSincronizada SMALLINT NULL,
+  PRIMARY KEY (EmpresaId, FEFechaAlta, FECabId)
+);
+
+CREATE TABLE Parametros (
+  ParametroCode VARCHAR(40) NOT NULL PRIMARY KEY,
+  ParametroValor VARCHAR(400) NOT NULL
+);
