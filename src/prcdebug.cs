@@ -29,10 +29,6 @@ namespace GeneXus.Programs
 
 		public void cleanup( )
 		{
-			if ( IsMain )
-			{
-				context.CloseConnections();
-			}
 			exitApplication();
 		}
 

@@ -32,10 +32,6 @@ namespace GeneXus.Programs
 
 		public void cleanup( )
 		{
-			if ( IsMain )
-			{
-				context.CloseConnections();
-			}
 			exitApplication();
 		}
 

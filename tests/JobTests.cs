@@ -68,6 +68,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CerrarKeepsNothingWhenTheServiceCannotBeReached()
+		{
+			db.Factura(1, "ER");
+			db.Execute("UPDATE Parametros SET ParametroValor = 'http://127.0.0.1:1/' WHERE ParametroCode = 'URLWS'");
+
+			Assert.ThrowsAny<System.Net.Http.HttpRequestException>(() => new procesocerrarinstalacion().execute(1));
+
+			Assert.Equal(0, db.Sincronizada(1));
+		}
+
+		[Fact]
 		public void OtherArgumentsExitWithOne()
 		{
 			Assert.Equal(1, Program.Main(new[] { "cerrar" }));
