@@ -204,7 +204,7 @@ namespace GeneXus.Programs
 					// Each invoice is wrapped as its signed XML followed by its adenda, receiver
 					// mail, ID, QR link, hash, CAE date, tope flag and status. FESuperaTope is
 					// formatted as a single digit.
-					AV10ContenidoSobre = AV10ContenidoSobre + "<CFE_Adenda>" + A156FEXMLFirmadoSinSobre + "<Adenda>" + A179FEAdenda + "</Adenda><CorreoReceptor>" + A180FECorreoReceptor + "</CorreoReceptor><FEIDUnico>" + StringUtil.Trim( A321FEFacturaIdUnico) + "</FEIDUnico><FEQRLink>" + A259FEQRLink + "</FEQRLink><FEHASH>" + A231FEHash + "</FEHASH><FECAEFA>" + context.localUtil.DToC( A108FECAEFA, 2, "/") + "</FECAEFA><FESuperaTope>" + StringUtil.Str( (decimal)(A225FECabSuperaTope), 1, 0) + "</FESuperaTope><Estado>" + A103FECabEstadoFactura + "</Estado></CFE_Adenda>";
+					AV10ContenidoSobre = AV10ContenidoSobre + "<CFE_Adenda>" + A156FEXMLFirmadoSinSobre + "<Adenda>" + System.Security.SecurityElement.Escape( A179FEAdenda) + "</Adenda><CorreoReceptor>" + System.Security.SecurityElement.Escape( A180FECorreoReceptor) + "</CorreoReceptor><FEIDUnico>" + StringUtil.Trim( A321FEFacturaIdUnico) + "</FEIDUnico><FEQRLink>" + System.Security.SecurityElement.Escape( A259FEQRLink) + "</FEQRLink><FEHASH>" + A231FEHash + "</FEHASH><FECAEFA>" + context.localUtil.DToC( A108FECAEFA, 2, "/") + "</FECAEFA><FESuperaTope>" + StringUtil.Str( (decimal)(A225FECabSuperaTope), 1, 0) + "</FESuperaTope><Estado>" + A103FECabEstadoFactura + "</Estado></CFE_Adenda>";
 					// The collection lists exactly the IDs placed in the envelope, in cursor
 					// order.
 					AV23ColFEFacturaIdUnico.Add(A321FEFacturaIdUnico, 0);

@@ -111,13 +111,21 @@ namespace GeneXus.Programs
 				// This is logged before FromXml below, so it shows the object as it stood before
 				// the response was parsed.
 				new GeneXus.Programs.prcdebugfile(context ).execute(  AV40Pgmname,  AV26ConsultarDatosCFE.ToXml(false, true, "ConsultarDatosCFE", "cfe.facturacionElectronica.com.uy")) ;
-				AV26ConsultarDatosCFE.FromXml(AV16outXML, "");
-				new GeneXus.Programs.actualizarfacturassincronizadas(context ).execute(  AV23empresaid, ref  AV26ConsultarDatosCFE, ref  AV24pendientes) ;
-				if ( ! AV24pendientes )
+				if ( AV30errorN != 0 )
 				{
-					// The same context is passed, so the nested pass leaves connections open, and
-					// each further pass nests one call deeper.
-					new GeneXus.Programs.procesosincronizarcomprobantes(context).execute(  AV23empresaid) ;
+					new GeneXus.Programs.prcdebugfile(context ).execute(  AV40Pgmname,  "Error en consulta") ;
+					new GeneXus.Programs.prcdebugfile(context ).execute(  AV40Pgmname,  AV11SincErrorMsg) ;
+				}
+				else
+				{
+					AV26ConsultarDatosCFE.FromXml(AV16outXML, "");
+					new GeneXus.Programs.actualizarfacturassincronizadas(context ).execute(  AV23empresaid, ref  AV26ConsultarDatosCFE, ref  AV24pendientes) ;
+					if ( ! AV24pendientes )
+					{
+						// The same context is passed, so the nested pass leaves connections open, and
+						// each further pass nests one call deeper.
+						new GeneXus.Programs.procesosincronizarcomprobantes(context).execute(  AV23empresaid) ;
+					}
 				}
 			}
 			cleanup();

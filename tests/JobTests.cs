@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using CfeServer;
 using GeneXus.Programs;
@@ -13,6 +16,7 @@ namespace Tests
 	{
 		private readonly TestDatabase db = new TestDatabase();
 		private readonly CfeService servicio;
+		private readonly string url;
 
 		public JobTests()
 		{
@@ -22,7 +26,8 @@ namespace Tests
 			libre.Stop();
 			servicio = new CfeService("127.0.0.1", port);
 			servicio.Start();
-			db.Execute("INSERT INTO Parametros VALUES ('URLWS', @p0)", "http://127.0.0.1:" + port + "/");
+			url = "http://127.0.0.1:" + port + "/";
+			db.Execute("INSERT INTO Parametros VALUES ('URLWS', @p0)", url);
 		}
 
 		public void Dispose()
@@ -45,6 +50,44 @@ namespace Tests
 			Assert.Equal(11L, db.Scalar("SELECT COUNT(*) FROM FEFactura WHERE FEFacturaSincronizada = 1"));
 			Assert.Equal(0, db.Sincronizada(7));
 			Assert.Equal(Enumerable.Range(1, 12).Where(i => i != 7).Select(i => db.IdUnico(i)).OrderBy(id => id), servicio.Documentos[210000000012].Keys.OrderBy(id => id));
+		}
+
+		[Fact]
+		public void SincronizarSendsAdendaMailAndQrLinkAsText()
+		{
+			db.Factura(1);
+			db.Execute("UPDATE FEFactura SET FEAdenda = 'Ruta 5 & Av. Italia <km 12>', FECorreoReceptor = 'Ana <ana@ejemplo.uy>', FEQRLink = 'https://qr.uy/cfe?ruc=210000000012&nro=1'");
+
+			Capture.Output(() => Assert.Equal(0, Program.Main(new[] { "sincronizar", "1" })));
+
+			Assert.Equal(1, db.Sincronizada(1));
+			System.Xml.Linq.XElement enviado = System.Xml.Linq.XElement.Parse(servicio.Documentos[210000000012][db.IdUnico(1)]);
+			Assert.Equal(new[] { "Ruta 5 & Av. Italia <km 12>", "Ana <ana@ejemplo.uy>", "https://qr.uy/cfe?ruc=210000000012&nro=1" }, new[] { "Adenda", "CorreoReceptor", "FEQRLink" }.Select(campo => (string)enviado.Element(campo)));
+		}
+
+		[Fact]
+		public void SincronizarStopsAndLogsWhenTheStatusQueryFails()
+		{
+			db.Factura(1);
+			servicio.Stop();
+			HttpListener falla = new HttpListener();
+			falla.Prefixes.Add(url);
+			falla.Start();
+			Task.Run(() =>
+			{
+				foreach (string respuesta in new[] { "<SubirDocumentoResponse xmlns='cfe.facturacionElectronica.com.uy'><outXML/><ErrorMsg/><Error>false</Error></SubirDocumentoResponse>", "<ConsultarDatosComprobanteV2Response xmlns='cfe.facturacionElectronica.com.uy'><outXML/><ErrorN>2</ErrorN><ErrorMsg>Consulta no disponible</ErrorMsg></ConsultarDatosComprobanteV2Response>" })
+				{
+					HttpListenerContext pedido = falla.GetContext();
+					pedido.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<Envelope xmlns='http://schemas.xmlsoap.org/soap/envelope/'><Body>" + respuesta + "</Body></Envelope>"));
+					pedido.Response.Close();
+				}
+				falla.Close();
+			});
+
+			Capture.Output(() => Assert.Equal(0, Program.Main(new[] { "sincronizar", "1" })));
+
+			Assert.Equal(0, db.Sincronizada(1));
+			Assert.Contains("ProcesoSincronizarComprobantes Consulta no disponible", File.ReadAllText("debug.log"));
 		}
 
 		[Fact]
