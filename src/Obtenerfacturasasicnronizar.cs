@@ -170,7 +170,7 @@ namespace GeneXus.Programs
 				new GeneXus.Programs.prcdebugfile(context ).execute(  AV32Pgmname,  "FEFecha Alta") ;
 				new GeneXus.Programs.prcdebugfile(context ).execute(  AV32Pgmname,  context.localUtil.DToC( A2FEFechaAlta, 2, "/")) ;
 				new GeneXus.Programs.prcdebugfile(context ).execute(  AV32Pgmname,  "FECabId") ;
-				new GeneXus.Programs.prcdebugfile(context ).execute(  AV32Pgmname,  StringUtil.Str( (decimal)(A3FECabId), 15, 0)) ;
+				new GeneXus.Programs.prcdebugfile(context ).execute(  AV32Pgmname,  StringUtil.Str( A3FECabId, 15, 0)) ;
 				// A blank ID and a null ID are both treated as unassigned.
 				if ( String.IsNullOrEmpty(StringUtil.RTrim( A321FEFacturaIdUnico)) || P00662_n321FEFacturaIdUnico[0] )
 				{
@@ -178,7 +178,7 @@ namespace GeneXus.Programs
 					// The ID is built as "I:" + installation ID + "F:" + the formatted alta date +
 					// "C:" + FECabId. For example, installation "A1" and FECabId 345 give
 					// "I:A1F:<date>C:345".
-					A321FEFacturaIdUnico = "I:" + StringUtil.Trim( A323EmpresaInstalacionID) + "F:" + StringUtil.Trim( context.localUtil.DToC( A2FEFechaAlta, 2, "/")) + "C:" + StringUtil.Trim( StringUtil.Str( (decimal)(A3FECabId), 15, 0));
+					A321FEFacturaIdUnico = "I:" + StringUtil.Trim( A323EmpresaInstalacionID) + "F:" + StringUtil.Trim( context.localUtil.DToC( A2FEFechaAlta, 2, "/")) + "C:" + StringUtil.Trim( StringUtil.Str( A3FECabId, 15, 0));
 					// Clearing the null flag makes the write store the ID as a value, not as null.
 					n321FEFacturaIdUnico = false;
 					new GeneXus.Programs.prcdebugfile(context ).execute(  AV32Pgmname,  "Se asigna ID Unico el siguiente valor :") ;
@@ -204,7 +204,7 @@ namespace GeneXus.Programs
 					// Each invoice is wrapped as its signed XML followed by its adenda, receiver
 					// mail, ID, QR link, hash, CAE date, tope flag and status. FESuperaTope is
 					// formatted as a single digit.
-					AV10ContenidoSobre = AV10ContenidoSobre + "<CFE_Adenda>" + A156FEXMLFirmadoSinSobre + "<Adenda>" + System.Security.SecurityElement.Escape( A179FEAdenda) + "</Adenda><CorreoReceptor>" + System.Security.SecurityElement.Escape( A180FECorreoReceptor) + "</CorreoReceptor><FEIDUnico>" + StringUtil.Trim( A321FEFacturaIdUnico) + "</FEIDUnico><FEQRLink>" + System.Security.SecurityElement.Escape( A259FEQRLink) + "</FEQRLink><FEHASH>" + A231FEHash + "</FEHASH><FECAEFA>" + context.localUtil.DToC( A108FECAEFA, 2, "/") + "</FECAEFA><FESuperaTope>" + StringUtil.Str( (decimal)(A225FECabSuperaTope), 1, 0) + "</FESuperaTope><Estado>" + A103FECabEstadoFactura + "</Estado></CFE_Adenda>";
+					AV10ContenidoSobre = AV10ContenidoSobre + "<CFE_Adenda>" + A156FEXMLFirmadoSinSobre + "<Adenda>" + System.Security.SecurityElement.Escape( A179FEAdenda) + "</Adenda><CorreoReceptor>" + System.Security.SecurityElement.Escape( A180FECorreoReceptor) + "</CorreoReceptor><FEIDUnico>" + StringUtil.Trim( A321FEFacturaIdUnico) + "</FEIDUnico><FEQRLink>" + System.Security.SecurityElement.Escape( A259FEQRLink) + "</FEQRLink><FEHASH>" + A231FEHash + "</FEHASH><FECAEFA>" + context.localUtil.DToC( A108FECAEFA, 2, "/") + "</FECAEFA><FESuperaTope>" + StringUtil.Str( A225FECabSuperaTope, 1, 0) + "</FESuperaTope><Estado>" + A103FECabEstadoFactura + "</Estado></CFE_Adenda>";
 					// The collection lists exactly the IDs placed in the envelope, in cursor
 					// order.
 					AV23ColFEFacturaIdUnico.Add(A321FEFacturaIdUnico, 0);
@@ -253,7 +253,7 @@ namespace GeneXus.Programs
 
 		public override void initialize( )
 		{
-			AV16FechaHoraActual = (DateTime)(DateTime.MinValue);
+			AV16FechaHoraActual = DateTime.MinValue;
 			AV32Pgmname = "";
 			GXt_char1 = "";
 			scmdbuf = "";

@@ -70,7 +70,7 @@ public class prcdebugfile : GXProcedure
 
    void executePrivate( )
    {
-      args = new Object[] {(string)AV2progName,(string)AV3Text} ;
+      args = new Object[] {AV2progName,AV3Text} ;
       // The loaded class is built with this context. Its execute gets the name first and the text
       // second.
       ClassLoader.Execute("aprcdebugfile","GeneXus.Programs.aprcdebugfile", new Object[] {context}, "execute", args);

@@ -138,7 +138,7 @@ public class procesocerrarinstalacion : GXProcedure
       GXt_dtime8 = DateTimeUtil.ResetTime( AV11InstalacionFechaUltimoCierre) ;
       // The code goes in and out as a decimal. Convert.ToInt16 rounds to the nearest even number
       // and throws OverflowException outside the short range.
-      GXt_decimal9 = (decimal)(AV14errCode);
+      GXt_decimal9 = AV14errCode;
       AV8O_WSInstalacionFinalizada.execute( AV10EmpresaRuc, AV19EmpresaInstalacionId, out  GXt_int1, out  GXt_int2, out  GXt_int3, out  GXt_int4, out  GXt_int5, out  GXt_int6, out  GXt_int7, GXt_dtime8, AV12InstalacionFechaHoraUltimoCierre, out  AV13errorMsg, out  GXt_decimal9) ;
       AV14errCode = Convert.ToInt16(GXt_decimal9);
       GX_msglist.addItem(AV13errorMsg);
@@ -175,12 +175,12 @@ public class procesocerrarinstalacion : GXProcedure
       P005C4_n102FECabTmstFirma = new bool[] {false} ;
       P005C4_A2FEFechaAlta = new DateTime[] {DateTime.MinValue} ;
       P005C4_A3FECabId = new long[1] ;
-      A102FECabTmstFirma = (DateTime)(DateTime.MinValue);
+      A102FECabTmstFirma = DateTime.MinValue;
       A2FEFechaAlta = DateTime.MinValue;
       AV11InstalacionFechaUltimoCierre = DateTime.MinValue;
-      AV12InstalacionFechaHoraUltimoCierre = (DateTime)(DateTime.MinValue);
+      AV12InstalacionFechaHoraUltimoCierre = DateTime.MinValue;
       AV8O_WSInstalacionFinalizada = new SdtO_WSInstalacionFinalizada(context);
-      GXt_dtime8 = (DateTime)(DateTime.MinValue);
+      GXt_dtime8 = DateTime.MinValue;
       AV13errorMsg = "";
       // Each buffer's position must match its index in getResults. Cursor 1 is an update and has
       // no buffers.

@@ -127,7 +127,7 @@ namespace GeneXus.Programs
 						AV33GXLvl9 = 1;
 						new prcdebug(context ).execute(  "encuentra "+AV25cfeItem.gxTpr_Fefacturaidunico) ;
 						// Converting true gives 1, which is the value stored as synchronized.
-						A324FEFacturaSincronizada = (short)(System.Convert.ToInt16(true));
+						A324FEFacturaSincronizada = System.Convert.ToInt16(true);
 						// The value is not null, so setParameters binds it instead of sending a
 						// NULL.
 						n324FEFacturaSincronizada = false;
@@ -145,7 +145,7 @@ namespace GeneXus.Programs
 						new prcdebug(context ).execute(  "no encuentra "+AV25cfeItem.gxTpr_Fefacturaidunico) ;
 					}
 				}
-				AV32GXV1 = (int)(AV32GXV1+1);
+				AV32GXV1 = AV32GXV1+1;
 			}
 			// One commit covers the updates for every item. It also releases the UPDLOCK row locks
 			// taken by the select cursor.
@@ -181,7 +181,7 @@ namespace GeneXus.Programs
 			P00672_A2FEFechaAlta = new DateTime[] {DateTime.MinValue} ;
 			P00672_A3FECabId = new long[1] ;
 			A321FEFacturaIdUnico = "";
-			A2FEFechaAlta = (DateTime)(DateTime.MinValue);
+			A2FEFechaAlta = DateTime.MinValue;
 			// Cursor 0 writes each fetched row into the one-element arrays above. Cursor 1 is an
 			// update and returns no columns.
 			pr_default = new DataStoreProvider(context, new actualizarfacturassincronizadas__default(),
