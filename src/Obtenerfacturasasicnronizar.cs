@@ -111,14 +111,12 @@ namespace GeneXus.Programs
 		void executePrivate( )
 		{
 			AV16FechaHoraActual = DateTimeUtil.ServerNow( context, "DEFAULT");
-			GXt_char1 = AV10ContenidoSobre;
 			new GeneXus.Programs.prcfechahoraastring(context ).execute(  AV16FechaHoraActual, out  GXt_char1) ;
 			// The header carries fixed zeros, and only Fecha holds the formatted server time. The
 			// root element stays open until the closing tag is appended after the loop.
 			AV10ContenidoSobre = "<EnvioCFE_Interno><Caratula><RutReceptor>0</RutReceptor><RUCEmisor>0</RUCEmisor><Idemisor>0</Idemisor><CantCFE>0</CantCFE><Fecha>" + StringUtil.Trim( GXt_char1) + "</Fecha></Caratula>";
 			AV16FechaHoraActual = DateTimeUtil.ServerNow( context, "DEFAULT");
 			new GeneXus.Programs.prcdebugfile(context ).execute(  AV32Pgmname,  "Sincronizando Facturas con Servidor") ;
-			GXt_char1 = "";
 			// The parameter text is parsed as a number with "." as decimal separator. It then
 			// feeds the cursor's dynamic conditions together with the record fields.
 			new GeneXus.Programs.prcgetparm(context ).execute(  "SINCRONIZARPARCIALES", out  GXt_char1) ;
@@ -162,8 +160,6 @@ namespace GeneXus.Programs
 				n179FEAdenda = P00662_n179FEAdenda[0];
 				A156FEXMLFirmadoSinSobre = P00662_A156FEXMLFirmadoSinSobre[0];
 				n156FEXMLFirmadoSinSobre = P00662_n156FEXMLFirmadoSinSobre[0];
-				A169EmpresaRUC = P00662_A169EmpresaRUC[0];
-				A323EmpresaInstalacionID = P00662_A323EmpresaInstalacionID[0];
 				A169EmpresaRUC = P00662_A169EmpresaRUC[0];
 				AV33GXLvl11 = 1;
 				new GeneXus.Programs.prcdebugfile(context ).execute(  AV32Pgmname,  "Factura a sincronizar : ") ;
@@ -305,7 +301,6 @@ namespace GeneXus.Programs
 					}
 				}
 			);
-			AV32Pgmname = "ObtenerFacturasASicnronizar";
 			/* GeneXus formulas. */
 			AV32Pgmname = "ObtenerFacturasASicnronizar";
 			context.Gx_err = 0;

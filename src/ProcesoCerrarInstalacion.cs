@@ -90,7 +90,6 @@ public class procesocerrarinstalacion : GXProcedure
       pr_default.close(1);
       // Marks FEFactura as changed so cached reads of that table are not served after the update.
       dsDefault.SmartCacheProvider.SetUpdated("FEFactura") ;
-      dsDefault.SmartCacheProvider.SetUpdated("FEFactura") ;
       // Only invoices signed from 1 January 2012 up to, but not including, today take part.
       AV20fechaIni = context.localUtil.YMDToD( 2012, 1, 1);
       AV25GXLvl20 = 0;
@@ -125,21 +124,10 @@ public class procesocerrarinstalacion : GXProcedure
          AV11InstalacionFechaUltimoCierre = DateTimeUtil.DAdd(Gx_date, -1);
          AV12InstalacionFechaHoraUltimoCierre = DateTimeUtil.ServerNow( context, "DEFAULT");
       }
-      // These seven outputs are set to 1 before the call. Their returned values are not read
-      // afterwards.
-      GXt_int1 = 1;
-      GXt_int2 = 1;
-      GXt_int3 = 1;
-      GXt_int4 = 1;
-      GXt_int5 = 1;
-      GXt_int6 = 1;
-      GXt_int7 = 1;
-      // The closing date is sent as midnight of that day.
-      GXt_dtime8 = DateTimeUtil.ResetTime( AV11InstalacionFechaUltimoCierre) ;
-      // The code goes in and out as a decimal. Convert.ToInt16 rounds to the nearest even number
-      // and throws OverflowException outside the short range.
-      GXt_decimal9 = AV14errCode;
-      AV8O_WSInstalacionFinalizada.execute( AV10EmpresaRuc, AV19EmpresaInstalacionId, out  GXt_int1, out  GXt_int2, out  GXt_int3, out  GXt_int4, out  GXt_int5, out  GXt_int6, out  GXt_int7, GXt_dtime8, AV12InstalacionFechaHoraUltimoCierre, out  AV13errorMsg, out  GXt_decimal9) ;
+      // The seven outputs are not read after the call. The closing date is sent as midnight of
+      // that day. The code comes back as a decimal: Convert.ToInt16 rounds to the nearest even
+      // number and throws OverflowException outside the short range.
+      AV8O_WSInstalacionFinalizada.execute( AV10EmpresaRuc, AV19EmpresaInstalacionId, out  GXt_int1, out  GXt_int2, out  GXt_int3, out  GXt_int4, out  GXt_int5, out  GXt_int6, out  GXt_int7, DateTimeUtil.ResetTime( AV11InstalacionFechaUltimoCierre), AV12InstalacionFechaHoraUltimoCierre, out  AV13errorMsg, out  GXt_decimal9) ;
       AV14errCode = Convert.ToInt16(GXt_decimal9);
       GX_msglist.addItem(AV13errorMsg);
       cleanup();
@@ -180,7 +168,6 @@ public class procesocerrarinstalacion : GXProcedure
       AV11InstalacionFechaUltimoCierre = DateTime.MinValue;
       AV12InstalacionFechaHoraUltimoCierre = DateTime.MinValue;
       AV8O_WSInstalacionFinalizada = new SdtO_WSInstalacionFinalizada(context);
-      GXt_dtime8 = DateTime.MinValue;
       AV13errorMsg = "";
       // Each buffer's position must match its index in getResults. Cursor 1 is an update and has
       // no buffers.
@@ -197,7 +184,6 @@ public class procesocerrarinstalacion : GXProcedure
          }
       );
       // Today's date is fixed once here, so every use during the run sees the same day.
-      Gx_date = DateTimeUtil.Today( context);
       Gx_date = DateTimeUtil.Today( context);
       context.Gx_err = 0;
    }
@@ -225,7 +211,6 @@ public class procesocerrarinstalacion : GXProcedure
    private String scmdbuf ;
    private DateTime A102FECabTmstFirma ;
    private DateTime AV12InstalacionFechaHoraUltimoCierre ;
-   private DateTime GXt_dtime8 ;
    private DateTime AV20fechaIni ;
    private DateTime Gx_date ;
    private DateTime A2FEFechaAlta ;

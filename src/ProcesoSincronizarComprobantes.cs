@@ -158,7 +158,6 @@ namespace GeneXus.Programs
 			AV26ConsultarDatosCFE = new SdtConsultarDatosCFE(context);
 			/* GeneXus formulas. */
 			AV40Pgmname = "ProcesoSincronizarComprobantes";
-			AV40Pgmname = "ProcesoSincronizarComprobantes";
 			context.Gx_err = 0;
 		}
 
