@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using CfeServer;
 using GeneXus.Programs;
 using Xunit;
@@ -61,7 +62,7 @@ namespace Tests
 			Capture.Output(() => Assert.Equal(0, Program.Main(new[] { "sincronizar", "1" })));
 
 			Assert.Equal(1, db.Sincronizada(1));
-			System.Xml.Linq.XElement enviado = System.Xml.Linq.XElement.Parse(servicio.Documentos[210000000012][db.IdUnico(1)]);
+			XElement enviado = XElement.Parse(servicio.Documentos[210000000012][db.IdUnico(1)]);
 			Assert.Equal(new[] { "Ruta 5 & Av. Italia <km 12>", "Ana <ana@ejemplo.uy>", "https://qr.uy/cfe?ruc=210000000012&nro=1" }, new[] { "Adenda", "CorreoReceptor", "FEQRLink" }.Select(campo => (string)enviado.Element(campo)));
 		}
 
